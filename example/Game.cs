@@ -159,8 +159,12 @@ public class Game
                 break;
             case "look" when stand != null:
                 Vector3 d = item.transform.position - Camera.transform.position;
-                d = d * (1f / Vector3.Distance(d, Vector3.zero));
-                Camera.transform.localEulerAngles = new Vector3((float)(Math.Asin(-d.y) * 180 / Math.PI), (float)(Math.Atan2(d.x, d.z) * 180 / Math.PI), 0f);
+                float length = Vector3.Distance(d, Vector3.zero);
+                if (length > 0f)
+                {
+                    d = d * (1f / length);
+                    Camera.transform.localEulerAngles = new Vector3((float)(Math.Asin(-d.y) * 180 / Math.PI), (float)(Math.Atan2(d.x, d.z) * 180 / Math.PI), 0f);
+                }
                 break;
             case "cowl" when w.Length == 2 && (w[1] == "on" || w[1] == "off"):
                 Bike.transform.Find("MESH/frame/lower_cowl(Clone)").gameObject.SetActive(w[1] == "on");
