@@ -26,8 +26,9 @@ public class Game
     };
 
     readonly bool withBike;
-    public GameObject Player, Camera, Bike, Toucher;
+    public GameObject Player, Camera, Bike;
     public Hand Hand;
+    GameObject toucher;
     Collider touched;
 
     public Game(bool withBike, string modsFolder)
@@ -139,13 +140,13 @@ public class Game
                     Console.WriteLine("The hand holds nothing");
                     return;
                 }
-                Toucher = Hand.held;
+                toucher = Hand.held;
                 touched = Bike.transform.Find(stand[1]).GetComponent<Collider>();
-                Toucher.SendMessage("OnTriggerEnter", touched);
+                toucher.SendMessage("OnTriggerEnter", touched);
                 break;
-            case "leave" when w.Length == 1 && Toucher != null:
-                Toucher.SendMessage("OnTriggerExit", touched);
-                Toucher = null;
+            case "leave" when w.Length == 1 && toucher != null:
+                toucher.SendMessage("OnTriggerExit", touched);
+                toucher = null;
                 break;
             case "click" when w.Length == 1:
                 Engine.Press(0);

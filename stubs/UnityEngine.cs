@@ -127,7 +127,8 @@ namespace UnityEngine
         {
             foreach (Coroutine c in coroutines.ToList())
             {
-                if (!c.done && c.atEnd == end && c.frame <= frame && c.owner)
+                c.done |= !c.owner;
+                if (!c.done && c.atEnd == end && c.frame <= frame)
                 {
                     Step(c);
                 }
