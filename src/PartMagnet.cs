@@ -108,8 +108,8 @@ namespace maintenance_stand
                     selectCollider = null;
                 }
                 // If a held item matches none of the names, selectItem_g keeps its last value, or
-                // stays null if nothing has been selected yet.
-                if ((!selectItem_g.Fitted) && other == selectCollider && selectItem.layer == wheelLayer)
+                // stays null if nothing has been selected yet, and then no prompt is shown.
+                if (selectItem_g != null && (!selectItem_g.Fitted) && other == selectCollider && selectItem.layer == wheelLayer)
                 {
                     // Stopping the previous prompt loop first keeps two loops from driving
                     // guiAssemble at once.
@@ -156,8 +156,8 @@ namespace maintenance_stand
 
         /// <summary>
         /// Swings the rear stand from 52 degrees down to 0 at 200 degrees per second, which takes
-        /// about 0.26 s. If the bike's roll is between -5 and 25 degrees, it is zeroed first so the
-        /// bike stands level.
+        /// about 0.26 s. If the bike's roll is between -5 and 25 degrees (read from 0 to 360, so -5
+        /// is 355), it is zeroed first so the bike stands level.
         /// </summary>
         private IEnumerator stand_R_rotateOn()
         {
@@ -169,7 +169,7 @@ namespace maintenance_stand
             float x = maintenance_stand.JONNEZ.transform.localEulerAngles.x;
             float y = maintenance_stand.JONNEZ.transform.localEulerAngles.y;
             float ab = maintenance_stand.JONNEZ.transform.localEulerAngles.z;
-            if ((-5f < ab) && (ab < 25f))
+            if ((355f < ab) || (ab < 25f))
             {
                 maintenance_stand.JONNEZ.transform.localEulerAngles = new Vector3(x, y, 0f);
             }
@@ -214,7 +214,7 @@ namespace maintenance_stand
             float x = maintenance_stand.JONNEZ.transform.localEulerAngles.x;
             float y = maintenance_stand.JONNEZ.transform.localEulerAngles.y;
             float ab = maintenance_stand.JONNEZ.transform.localEulerAngles.z;
-            if ((-5f < ab) && (ab < 25f))
+            if ((355f < ab) || (ab < 25f))
             {
                 maintenance_stand.JONNEZ.transform.localEulerAngles = new Vector3(x, y, 0f);
             }
@@ -259,7 +259,7 @@ namespace maintenance_stand
             float x = maintenance_stand.JONNEZ.transform.localEulerAngles.x;
             float y = maintenance_stand.JONNEZ.transform.localEulerAngles.y;
             float ab = maintenance_stand.JONNEZ.transform.localEulerAngles.z;
-            if ((-5f < ab) && (ab < 25f))
+            if ((355f < ab) || (ab < 25f))
             {
                 maintenance_stand.JONNEZ.transform.localEulerAngles = new Vector3(x, y, 0f);
                 maintenance_stand.JONNEZ.transform.Translate(0f, 0.05f, 0f);
@@ -470,8 +470,9 @@ namespace maintenance_stand
                         // Clearing PickedPart while hovering a fitted stand stops it being treated
                         // as a picked part.
                         pickedPart.Value = "";
-                        // Both mouse buttons must go down in the same frame to remove a stand.
-                        if (Input.GetMouseButtonDown(1) && Input.GetMouseButtonDown(0))
+                        // Both mouse buttons must go down in the same frame to remove a stand, and
+                        // not while its swing still runs.
+                        if (Input.GetMouseButtonDown(1) && Input.GetMouseButtonDown(0) && !isStand_R_Runing)
                         {
                             raycastHitItem = hit.transform.gameObject;
                             guiDisassemble.Value = false;
@@ -484,7 +485,7 @@ namespace maintenance_stand
                     {
                         mouseOver = true;
                         pickedPart.Value = "";
-                        if (Input.GetMouseButtonDown(1) && Input.GetMouseButtonDown(0))
+                        if (Input.GetMouseButtonDown(1) && Input.GetMouseButtonDown(0) && !isStand_F_Runing)
                         {
                             raycastHitItem = hit.transform.gameObject;
                             guiDisassemble.Value = false;
@@ -497,7 +498,7 @@ namespace maintenance_stand
                     {
                         mouseOver = true;
                         pickedPart.Value = "";
-                        if (Input.GetMouseButtonDown(1) && Input.GetMouseButtonDown(0))
+                        if (Input.GetMouseButtonDown(1) && Input.GetMouseButtonDown(0) && !isStand_F3_Runing)
                         {
                             raycastHitItem = hit.transform.gameObject;
                             guiDisassemble.Value = false;

@@ -143,6 +143,8 @@ public class StandTests
     public void Fit_PromptsOnlyForAHeldLooseStandAtItsOwnAnchor()
     {
         Game game = Start();
+        Assert.DoesNotContain("Exception", Run(game, "hold middle; touch middle; leave"));
+        Assert.False(Assembling);
         Run(game, "hold rear; touch rear; wait 3");
         Assert.True(Assembling);
         Run(game, "leave");
