@@ -168,8 +168,8 @@ namespace maintenance_stand
             float rotate = 52f;
             float x = maintenance_stand.JONNEZ.transform.localEulerAngles.x;
             float y = maintenance_stand.JONNEZ.transform.localEulerAngles.y;
-            float ab = maintenance_stand.JONNEZ.transform.localEulerAngles.z;
-            if ((355f < ab) || (ab < 25f))
+            float roll = maintenance_stand.JONNEZ.transform.localEulerAngles.z;
+            if ((355f < roll) || (roll < 25f))
             {
                 maintenance_stand.JONNEZ.transform.localEulerAngles = new Vector3(x, y, 0f);
             }
@@ -210,22 +210,22 @@ namespace maintenance_stand
             {
                 yield break;
             }
-            float rotate2 = -46f;
+            float rotate = -46f;
             float x = maintenance_stand.JONNEZ.transform.localEulerAngles.x;
             float y = maintenance_stand.JONNEZ.transform.localEulerAngles.y;
-            float ab = maintenance_stand.JONNEZ.transform.localEulerAngles.z;
-            if ((355f < ab) || (ab < 25f))
+            float roll = maintenance_stand.JONNEZ.transform.localEulerAngles.z;
+            if ((355f < roll) || (roll < 25f))
             {
                 maintenance_stand.JONNEZ.transform.localEulerAngles = new Vector3(x, y, 0f);
             }
             do
             {
                 yield return new WaitForEndOfFrame();
-                rotate2 += Time.deltaTime * 200f;
-                maintenance_stand.stand_F2.transform.localEulerAngles = new Vector3(0f, rotate2, 0f);
-                maintenance_stand.stand_F_coll.transform.localEulerAngles = new Vector3(0f, rotate2, 0f);
+                rotate += Time.deltaTime * 200f;
+                maintenance_stand.stand_F2.transform.localEulerAngles = new Vector3(0f, rotate, 0f);
+                maintenance_stand.stand_F_coll.transform.localEulerAngles = new Vector3(0f, rotate, 0f);
             }
-            while (rotate2 < 0f);
+            while (rotate < 0f);
             maintenance_stand.stand_F_coll.transform.localPosition = new Vector3(0.09076636f, 0f, -0.3415871f);
             if (!maintenance_stand.stand_R2_g.Fitted)
             {
@@ -258,8 +258,8 @@ namespace maintenance_stand
             float rotate = 40f;
             float x = maintenance_stand.JONNEZ.transform.localEulerAngles.x;
             float y = maintenance_stand.JONNEZ.transform.localEulerAngles.y;
-            float ab = maintenance_stand.JONNEZ.transform.localEulerAngles.z;
-            if ((355f < ab) || (ab < 25f))
+            float roll = maintenance_stand.JONNEZ.transform.localEulerAngles.z;
+            if ((355f < roll) || (roll < 25f))
             {
                 maintenance_stand.JONNEZ.transform.localEulerAngles = new Vector3(x, y, 0f);
                 maintenance_stand.JONNEZ.transform.Translate(0f, 0.05f, 0f);
