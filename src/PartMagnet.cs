@@ -298,7 +298,7 @@ namespace maintenance_stand
             maintenance_stand.stand_R1.transform.SetParent(maintenance_stand.stand_R2.transform);
             maintenance_stand.stand_R1.transform.localEulerAngles = new Vector3(0f, 0f, 0f);
             maintenance_stand.stand_R2.transform.Translate(-0.05f, 0f, 0.05f);
-            maintenance_stand.stand_R_coll.SetActive(value: false);
+            maintenance_stand.stand_R_coll.SetActive(false);
             // The front stand, if still fitted, goes back to its single-stand angle of 4 degrees.
             if (maintenance_stand.stand_F2_g.Fitted)
             {
@@ -325,15 +325,15 @@ namespace maintenance_stand
             {
                 yield return new WaitForEndOfFrame();
                 rotate += Time.deltaTime * 400f;
-                maintenance_stand.stand_F2.transform.localEulerAngles = new Vector3(0f, 0f - rotate, 0f);
-                maintenance_stand.stand_F_coll.transform.localEulerAngles = new Vector3(0f, 0f - rotate, 0f);
+                maintenance_stand.stand_F2.transform.localEulerAngles = new Vector3(0f, -rotate, 0f);
+                maintenance_stand.stand_F_coll.transform.localEulerAngles = new Vector3(0f, -rotate, 0f);
             }
             while (rotate < 46f);
             maintenance_stand.stand_F1.transform.SetParent(maintenance_stand.stand_F2.transform);
             maintenance_stand.stand_F1.transform.localPosition = new Vector3(0.3520309f, 0f, -0.03153731f);
             maintenance_stand.stand_F1.transform.localEulerAngles = new Vector3(0f, 110f, 0f);
             maintenance_stand.stand_F2.transform.Translate(0.05f, 0f, 0.05f);
-            maintenance_stand.stand_F_coll.SetActive(value: false);
+            maintenance_stand.stand_F_coll.SetActive(false);
             // The rear stand, if still fitted, goes back to its single-stand angle of 0.
             if (maintenance_stand.stand_R2_g.Fitted)
             {
@@ -365,7 +365,7 @@ namespace maintenance_stand
             while (rotate < 40f);
             maintenance_stand.stand_F3.transform.Translate(0.05f, 0.15f, 0.025f);
             maintenance_stand.stand_F3_coll.transform.localEulerAngles = new Vector3(0f, 40f, 0f);
-            maintenance_stand.stand_F3_coll.SetActive(value: false);
+            maintenance_stand.stand_F3_coll.SetActive(false);
             Detach();
             isStand_F3_Runing = false;
         }
@@ -414,7 +414,7 @@ namespace maintenance_stand
                 maintenance_stand.stand_R1.transform.SetParent(maintenance_stand.JONNEZ.transform.Find("LOD/Suspension/ForkRear/Pivot/fork/pivot/maintenance_stand_rear").transform);
                 maintenance_stand.stand_R2.transform.Rotate(0f, 52f, 0f);
                 maintenance_stand.stand_R2_g.Fitted = true;
-                maintenance_stand.stand_R_coll.SetActive(value: true);
+                maintenance_stand.stand_R_coll.SetActive(true);
                 // The busy flag is set after StartCoroutine, and the coroutine first runs up to
                 // its first yield inside that call. So it sees the flag as false, and later starts
                 // of the same routine are skipped until it finishes.
@@ -428,14 +428,14 @@ namespace maintenance_stand
                 maintenance_stand.stand_F1.transform.localPosition = new Vector3(0f, 0f, 0f);
                 maintenance_stand.stand_F1.transform.localEulerAngles = new Vector3(0f, 0f, 0f);
                 maintenance_stand.stand_F2_g.Fitted = true;
-                maintenance_stand.stand_F_coll.SetActive(value: true);
+                maintenance_stand.stand_F_coll.SetActive(true);
                 StartCoroutine("stand_F_rotateOn");
                 isStand_F_Runing = true;
             }
             if (selectItem == maintenance_stand.stand_F3)
             {
                 maintenance_stand.stand_F3_g.Fitted = true;
-                maintenance_stand.stand_F3_coll.SetActive(value: true);
+                maintenance_stand.stand_F3_coll.SetActive(true);
                 StartCoroutine("stand_F3_On");
                 isStand_F3_Runing = true;
             }
