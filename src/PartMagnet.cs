@@ -53,11 +53,11 @@ namespace maintenance_stand
 
         private bool isStand_F3_Runing;
 
-        public bool stand_R2;
+        public bool stand_R2_Fitted;
 
-        public bool stand_F2;
+        public bool stand_F2_Fitted;
 
-        public bool stand_F3;
+        public bool stand_F3_Fitted;
 
         private GameObject grabbed_Item;
 
@@ -533,9 +533,9 @@ namespace maintenance_stand
         /// </summary>
         private void partCheck()
         {
-            stand_F2 = maintenance_stand.stand_F2_g.Fitted;
-            stand_F3 = maintenance_stand.stand_F3_g.Fitted;
-            stand_R2 = maintenance_stand.stand_R2_g.Fitted;
+            stand_F2_Fitted = maintenance_stand.stand_F2_g.Fitted;
+            stand_F3_Fitted = maintenance_stand.stand_F3_g.Fitted;
+            stand_R2_Fitted = maintenance_stand.stand_R2_g.Fitted;
         }
 
         public void Update()
